@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Configuration;
 using System.Diagnostics;
-using Veldetor.Core.Zip.GZip;
+using ICSharpCode.SharpZipLib.GZip;
 
 namespace Veldetor.Core {
   /// <summary>

@@ -352,7 +352,17 @@ namespace Veldetor.Core {
                 return dict;
 
             // custom config format
-            XmlReader reader = XmlReader.Create(new StringReader(section.SectionInformation.GetRawXml()));
+            string rawXml = section.SectionInformation.GetRawXml();
+            if(rawXml == null) {
+                // Mono keeps no raw xml for a section: read it from the file
+                XmlDocument doc = new XmlDocument();
+                doc.Load(_configuration.FilePath);
+                XmlNode node = doc.SelectSingleNode("/configuration/" + path);
+                if(node == null)
+                    return dict;
+                rawXml = node.OuterXml;
+            }
+            XmlReader reader = XmlReader.Create(new StringReader(rawXml));
             while(reader.Read()) {
                 if(reader.Name == "add") {
                     dict.Add(reader.GetAttribute("key"), reader.GetAttribute("value"));

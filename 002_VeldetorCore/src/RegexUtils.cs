@@ -133,7 +133,8 @@ namespace Veldetor.Core
             //NOT: foo bar means all strings that are not exactly foo bar (case insensitive)
             if (escaped.StartsWith("NOT:"))
             {
-                string unNegatedSearch = escaped.Substring(4).TrimStart();
+                // Regex.Escape has turned the blanks after the prefix into "\ ".
+                string unNegatedSearch = Regex.Replace(escaped.Substring(4), @"^(\\ )+", "");
                 escaped = "(?!" + unNegatedSearch + "$).*";
             }
 

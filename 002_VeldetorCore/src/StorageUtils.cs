@@ -5,8 +5,8 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Diagnostics;
 using Veldetor.Core;
-using GZipInputStream = Veldetor.Core.Zip.GZip.GZipInputStream;
-using GZipOutputStream = Veldetor.Core.Zip.GZip.GZipOutputStream;
+using GZipInputStream = ICSharpCode.SharpZipLib.GZip.GZipInputStream;
+using GZipOutputStream = ICSharpCode.SharpZipLib.GZip.GZipOutputStream;
 using Veldetor.Core.Security.Cryptography;
 
 namespace Veldetor.Core {

@@ -287,7 +287,7 @@ namespace Veldetor.Core.Html {
             // null, so an empty string is still written.
             if (subTitle != null && subTitle.Length > 0)
                 t["alt"] = subTitle;
-            if (align != PictureAlign.None)
+            if (align != PictureAlign.Default)
                 t["align"] = align.ToString();
             if (width != null)
                 t["width"] = width;
