@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Resources;
 using System.Windows.Forms;
 using Veldetor.Core;
-using Veldetor.Core.Windows.Controls;
 using System.DirectoryServices;
 using System.Collections.Generic;
 
@@ -364,6 +363,9 @@ namespace Veldetor.Core.Security {
 			if (disposing && components != null) {
 				components.Dispose();
 			}
+			// The shared application roles outlive the form, so the grid lets go of them.
+			if (disposing)
+				dataGrid1.DataSource = null;
 			base.Dispose( disposing );
 		}
 
@@ -379,7 +381,7 @@ namespace Veldetor.Core.Security {
 			this.dataGridTableStyle1 = new System.Windows.Forms.DataGridTableStyle();
 			this.dataGridTextBoxColumn1 = new System.Windows.Forms.DataGridTextBoxColumn();
 			this.button1 = new System.Windows.Forms.Button();
-			this.dialogHead1 = new Veldetor.Core.Windows.Controls.DialogHead();
+			this.dialogHead1 = new Veldetor.Core.DialogHead();
 			((System.ComponentModel.ISupportInitialize)(this.dataGrid1)).BeginInit();
 			this.SuspendLayout();
 			// 

@@ -186,6 +186,13 @@ namespace Veldetor.Core.Security {
 		}
 
 		/// <summary>
+		/// Enumerates a sorted copy, typed so that foreach (var user in ...) gives Users
+		/// </summary>
+		public new IEnumerator<User> GetEnumerator() {
+			return ((IEnumerable<User>) ToArray()).GetEnumerator();
+		}
+
+		/// <summary>
 		/// Indien de UserCollection niet gesorteerd is, dan zal die sorteren
 		/// </summary>
 		private void SortIfNeeded() {
