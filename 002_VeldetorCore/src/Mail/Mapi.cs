@@ -154,7 +154,7 @@ namespace Veldetor.Core.Mail
             MapiMessage msg = new MapiMessage();
             int iSzFileDesc = Marshal.SizeOf(typeof(MapiFileDesc));
             int iSzRecipDesc = Marshal.SizeOf(typeof(MapiRecipDesc));
-            int iPtr;
+            long iPtr;
             try
             {
 
@@ -168,7 +168,7 @@ namespace Veldetor.Core.Mail
                     msg.lpFiles = Marshal.AllocHGlobal(iSzFileDesc * files.Length);
 
                     msg.nFileCount = (uint)files.Length;
-                    iPtr = (int)msg.lpFiles;
+                    iPtr = (long)msg.lpFiles;
 
                     // iterate 
                     for (int i = 0; i < files.Length; i++)
@@ -191,7 +191,7 @@ namespace Veldetor.Core.Mail
                     msg.lpRecips = Marshal.AllocHGlobal(iSzRecipDesc * recipDesc.Length);
                     msg.nRecipCount = (uint)recipDesc.Length;
 
-                    iPtr = (int)msg.lpRecips;
+                    iPtr = (long)msg.lpRecips;
 
                     for (int i = 0; i < recipDesc.Length; i++)
                     {
@@ -222,7 +222,7 @@ namespace Veldetor.Core.Mail
                 {
                     if (msg.lpFiles != IntPtr.Zero)
                     {
-                        iPtr = (int)msg.lpFiles;
+                        iPtr = (long)msg.lpFiles;
                         for (int i = 0; i < (int)msg.nFileCount; i++)
                         {
                             Marshal.DestroyStructure((IntPtr)iPtr, typeof(MapiFileDesc));
@@ -240,7 +240,7 @@ namespace Veldetor.Core.Mail
                 {
                     if (msg.lpRecips != IntPtr.Zero)
                     {
-                        iPtr = (int)msg.lpRecips;
+                        iPtr = (long)msg.lpRecips;
                         for (int i = 0; i < (int)msg.nRecipCount; i++)
                         {
                             Marshal.DestroyStructure((IntPtr)iPtr, typeof(MapiRecipDesc));

@@ -72,6 +72,7 @@ namespace Veldetor.Core.Mail
             foreach (string fileName in attachments ?? new string[] { })
             {
                 Attachment attachemntFile = new Attachment(fileName);
+                attachemntFile.EncodeName();
                 message.Attachments.Add(attachemntFile);
             }
 
