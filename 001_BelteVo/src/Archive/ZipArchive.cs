@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Veldetor.Core;
-using Veldetor.Core.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace BelteVo.Archive
 {
@@ -19,8 +19,9 @@ namespace BelteVo.Archive
             var zipFile = new ZipFile(s);
             _zipFile = zipFile;
             var files = new List<IArchiveEntry>();
-            foreach (Veldetor.Core.Zip.ZipEntry entry in zipFile)
+            foreach (ICSharpCode.SharpZipLib.Zip.ZipEntry entry in zipFile)
             {
+                if (!entry.IsFile) continue;
                 ZipEntry ourFileEntry = new ZipEntry(this);
                 ourFileEntry.Name = entry.Name;
                 ourFileEntry.Size = entry.Size;
@@ -45,6 +46,7 @@ namespace BelteVo.Archive
                 {
                     throw new IOException("Archive entry '" + item.Name + "' does not resolve to a location inside the target folder.");
                 }
+                Directory.CreateDirectory(Path.GetDirectoryName(targetFileName));
                 using (var target = File.Create(targetFileName))
                 {
                     item.SaveTo(target);

@@ -16,7 +16,7 @@ namespace BelteVo.Archive
         }
 
         private ZipArchive _parent;
-        internal Veldetor.Core.Zip.ZipEntry _entry;
+        internal ICSharpCode.SharpZipLib.Zip.ZipEntry _entry;
 
         public string Name { get; internal set; }
 
