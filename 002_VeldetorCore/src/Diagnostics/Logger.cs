@@ -250,10 +250,11 @@ namespace Veldetor.Core.Diagnostics
                         Environment.Version,
                         System.Security.Principal.WindowsIdentity.GetCurrent().Name)); // NT, XP, 2003
 
-                    // This can be null when the entry point is unmanaged. The resulting exception
-                    // is handled as a logging start failure.
+                    // This is null when the entry point is unmanaged (an add-in, a test host):
+                    // then there is no program to name.
                     Assembly a = Assembly.GetEntryAssembly();
-                    Trace.WriteLine(String.Format("{0}, Filepath: {1}", a.FullName, a.Location));
+                    if (a != null)
+                        Trace.WriteLine(String.Format("{0}, Filepath: {1}", a.FullName, a.Location));
                 }
 
             }
