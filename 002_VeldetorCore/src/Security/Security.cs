@@ -354,6 +354,13 @@ namespace Veldetor.Core.Security {
 			Roles = TelraraApp.Secure.Roles;
 			Roles.Sort ();
 			dataGrid1.DataSource = Roles;
+			// Mono's grid edits the new row of an empty list without calling AddNew, so a name typed
+			// there has no role to go to: entering the grid moves onto that row, which adds the role.
+			// Close comes first in the tab order, so a click on the new row reaches the grid.
+			dataGrid1.Enter += delegate { if (Roles.Count == 0) dataGrid1.CurrentCell = new DataGridCell (0, 0); };
+			// Mono's grid ignores the Reset raised by the sort in AddNew, so it repaints the moved rows
+			// when it moves onto the new row.
+			dataGrid1.CurrentCellChanged += delegate { dataGrid1.Invalidate (); };
 		}
 
 		/// <summary>
@@ -399,7 +406,7 @@ namespace Veldetor.Core.Security {
 			this.dataGrid1.Name = "dataGrid1";
 			this.dataGrid1.PreferredColumnWidth = 150;
 			this.dataGrid1.Size = new System.Drawing.Size(384, 216);
-			this.dataGrid1.TabIndex = 1;
+			this.dataGrid1.TabIndex = 2;
 			this.dataGrid1.TableStyles.AddRange(new System.Windows.Forms.DataGridTableStyle[] {
 																								  this.dataGridTableStyle1});
 			this.dataGrid1.Layout += new System.Windows.Forms.LayoutEventHandler(this.dataGrid1_Layout);
@@ -431,7 +438,7 @@ namespace Veldetor.Core.Security {
 			this.button1.Location = new System.Drawing.Point(312, 304);
 			this.button1.Name = "button1";
 			this.button1.Size = new System.Drawing.Size(80, 24);
-			this.button1.TabIndex = 2;
+			this.button1.TabIndex = 1;
 			this.button1.Text = "Close";
 			// 
 			// dialogHead1

@@ -63,27 +63,38 @@ namespace Veldetor.Core.Tests.Security
             Assert.True(Secure.IsAdministrator);
             Assert.Equal("anna", Secure.CurrentUser.Name);
 
-            using (RoleAdminForm form = new RoleAdminForm())
+            // a first start without roles: the grid starts on the new row of an empty list
+            Secure.Roles.Clear();
+            Answer<RoleAdminForm>(f =>
             {
-                form.Show();
-                // the grid's own list manager, as its new row, edits and deletes use it
-                CurrencyManager grid = (CurrencyManager)form.BindingContext[Secure.Roles, ""];
-                grid.AddNew();
-                grid.GetItemProperties()["Name"].SetValue(grid.Current, "Audit");
-                grid.EndCurrentEdit();
-                grid.AddNew();
-                grid.CancelCurrentEdit();
-                grid.Position = RowOf(grid, "Sales");
-                grid.GetItemProperties()["Name"].SetValue(grid.Current, "Verkoop");
-                grid.EndCurrentEdit();
-                grid.RemoveAt(RowOf(grid, "Staff"));
-            }
+                DataGrid grid = Find<DataGrid>(f, "dataGrid1");
+                TextBox cell = ((DataGridTextBoxColumn)grid.TableStyles[0].GridColumnStyles[0]).TextBox;
+                grid.Focus();
+                foreach (string name in new[] { "Sales", "Staff", "Audit" })
+                    Edit(grid, cell, grid.CurrentRowIndex, name);
+                Edit(grid, cell, RowOf(grid, "Sales"), "Verkoop");
+                FindUser("anna").AddRole("Staff");
+                grid.BindingContext[Secure.Roles].RemoveAt(RowOf(grid, "Staff"));
+                Click(f, "button1");
+            });
+            using (RoleAdminForm form = new RoleAdminForm())
+                form.ShowDialog();
             Secure.Save();
 
             Assert.True(Secure.InitSecurity(new[] { "/user:anna", "/password:geheim" }));
 
-            Assert.Equal(new[] { "Audit", "ReadOnly", "Verkoop" }, Secure.Roles.ToArray().Select(r => r.Name));
+            Assert.Equal(new[] { "Audit", "Verkoop" }, Secure.Roles.ToArray().Select(r => r.Name));
             Assert.False(FindUser("anna").IsInRole("Staff"));
+        }
+
+        /// <summary>
+        /// What a user does in a cell: moves onto it, types into the grid's edit box and presses Return.
+        /// </summary>
+        static void Edit(DataGrid grid, TextBox cell, int row, string text)
+        {
+            grid.CurrentCell = new DataGridCell(row, 0);
+            cell.Text = text;
+            grid.CurrentCell = new DataGridCell(row + 1, 0);
         }
 
         [Fact]
@@ -126,9 +137,9 @@ namespace Veldetor.Core.Tests.Security
             Assert.True(anne.IsReadOnly());
         }
 
-        static int RowOf(CurrencyManager grid, string role)
+        static int RowOf(DataGrid grid, string role)
         {
-            return grid.List.Cast<Role>().ToList().FindIndex(r => r.Name == role);
+            return ((RoleCollection)grid.DataSource).Cast<Role>().ToList().FindIndex(r => r.Name == role);
         }
 
         /// <summary>
