@@ -25,7 +25,12 @@ namespace Veldetor.Core.Security {
 
 		public string Name {
 			get { return _name; }
-			set { _name = value; }
+			set {
+				_name = value;
+				if (_parent != null) {
+					_parent.RoleRenamed();
+				}
+			}
 		}
 
 		/// <summary>

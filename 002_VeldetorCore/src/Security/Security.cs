@@ -68,8 +68,8 @@ namespace Veldetor.Core.Security {
 		}
 		
 		/// <summary>
-		/// A missing old name is ignored. The list is not marked unsorted after the rename, so name
-		/// lookups can miss until something else resets the sorted flag.
+		/// A missing old name is ignored. The new name leaves the list to be sorted again at the next
+		/// lookup (Role.Name marks its Parent unsorted).
 		/// </summary>
 		public virtual void Rename(string oldName, string newName) {
 			Role role = this[oldName];
@@ -105,8 +105,8 @@ namespace Veldetor.Core.Security {
 		private bool _sorted = false;
 
 		/// <summary>
-		/// Sorting is skipped while the flag holds; only inserts clear it, and removals keep the
-		/// order intact.
+		/// Sorting is skipped while the flag holds; inserts and renamed roles clear it, and removals
+		/// keep the order intact.
 		/// </summary>
 		public virtual void Sort() {
 			if (_sorted == false) {
@@ -115,6 +115,13 @@ namespace Veldetor.Core.Security {
 				OnListChanged(new ListChangedEventArgs(ListChangedType.Reset, 0));
 			}
 
+		}
+
+		/// <summary>
+		/// Called by Role.Name: a renamed role leaves the order to be sorted again at the next lookup.
+		/// </summary>
+		internal void RoleRenamed() {
+			_sorted = false;
 		}
 		#endregion
 

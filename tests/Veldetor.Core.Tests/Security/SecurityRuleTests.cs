@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using Veldetor.Core.Security;
 using Xunit;
@@ -31,6 +32,22 @@ namespace Veldetor.Core.Tests.Security
             Assert.Null(roles["Sales"]);
             roles.Clear();
             Assert.Equal(new object[] { sales, null }, removed);
+        }
+
+        [Fact]
+        public void RenamedRole_IsFoundByNameAndAssignedWithoutARestart()
+        {
+            Seed("Forms");
+            Role staff = Secure.Roles["Staff"];
+            // the grid sets Name through the role's property descriptor
+            TypeDescriptor.GetProperties(staff)["Name"].SetValue(staff, "Admins");
+            User bert = FindUser("bert");
+            bert.AddRole("Admins");
+            Assert.True(bert.IsInRole("Admins"));
+            Assert.Same(staff, Secure.Roles["Admins"]);
+
+            Secure.Roles.Rename("Admins", "Zeta");
+            Assert.Same(staff, Secure.Roles["Zeta"]);
         }
 
         [Fact]
