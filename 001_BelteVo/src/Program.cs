@@ -91,8 +91,8 @@ namespace BelteVo
 						destinationFolder = Path.Combine( destinationFolder, Path.GetFileNameWithoutExtension( archiveFileName ) );
 						Directory.CreateDirectory( destinationFolder );
 
-						// Extract files
-						ArchiveOpener.Open( archiveFileName ).SaveAll( destinationFolder );
+						// Extract files; a file of an unknown extension opens as null and is passed over.
+						ArchiveOpener.Open( archiveFileName )?.SaveAll( destinationFolder );
 					}
 					proceedToWindow = false;
 					break;
@@ -104,8 +104,8 @@ namespace BelteVo
 						string destinationFolder = Path.GetDirectoryName( archiveFileName );
 						Directory.CreateDirectory( destinationFolder );
 
-						// Extract files
-						ArchiveOpener.Open( archiveFileName ).SaveAll( destinationFolder );
+						// Extract files; a file of an unknown extension opens as null and is passed over.
+						ArchiveOpener.Open( archiveFileName )?.SaveAll( destinationFolder );
 					}
 					proceedToWindow = false;
 					break;
@@ -197,7 +197,7 @@ namespace BelteVo
 		/// </summary>
 		/// <param name="fileName">filename of temporaray file.</param>
 		/// <param name="fullPathName">returns the full path for the temporaty filename.</param>
-		/// <returns>a stream of the created file.</returns>
+		/// <returns>a stream of the created file; it may be deleted while it is still open.</returns>
 		public static Stream CreateTemporaryFile( string fileName, out string fullPathName ) {
 			int tempNr = 0;
 			// Tries 0-name, 1-name and so on until a path that does not exist is found.
@@ -207,7 +207,7 @@ namespace BelteVo
 			} while( File.Exists( fullPathName ) );
 
 			RegisterTemporaryFile( fullPathName );
-			return File.Create( fullPathName );
+			return new FileStream( fullPathName, FileMode.Create, FileAccess.ReadWrite, FileShare.Delete );
 		}
 
 		public static void RegisterTemporaryFile( string fileName ) {

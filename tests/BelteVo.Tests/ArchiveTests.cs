@@ -29,12 +29,12 @@ namespace BelteVo.Tests
 		}
 
 		/// <summary>
-		/// The same files as a .zip, a .veldetor (the zip written through CryptedStream) and an
-		/// .asfzip the vendor made for the user's ID.
+		/// The same files (one in a folder that has an entry of its own) as a .zip, a .veldetor (the
+		/// zip written through CryptedStream) and an .asfzip the vendor made for the user's ID.
 		/// </summary>
 		private string[] Archives()
 		{
-			byte[] zip = User.Zip("letter.txt", "Dear customer", "docs/notes.txt", "Some notes");
+			byte[] zip = User.Zip("letter.txt", "Dear customer", "docs/", "", "docs/notes.txt", "Some notes");
 			string plain = Path.Combine(_dir, "plain.zip");
 			File.WriteAllBytes(plain, zip);
 			string old = Path.Combine(_dir, "old.veldetor");
@@ -81,11 +81,13 @@ namespace BelteVo.Tests
 		public void CommandLineExtractsWithoutWindow()
 		{
 			string[] archives = Archives();
-			_user.Start(new[] { "/extractto" }.Concat(archives).ToArray());
+			// A file of another kind is passed over.
+			string text = Path.Combine(_dir, "readme.txt");
+			_user.Start(new[] { "/extractto", text }.Concat(archives).ToArray());
 			foreach (string archive in archives)
 				Assert.Equal("Dear customer", File.ReadAllText(Path.Combine(_dir, Path.GetFileNameWithoutExtension(archive), "letter.txt")));
 
-			_user.Start(new[] { "/EXTRACTHERE", archives[2] });
+			_user.Start(new[] { "/EXTRACTHERE", text, archives[2] });
 			Assert.Equal("Some notes", File.ReadAllText(Path.Combine(_dir, "docs", "notes.txt")));
 
 			// An entry resolving outside the target folder stops the extraction.

@@ -26,7 +26,15 @@ namespace BelteVo.Archive
                     return null;
             }
             var file = File.OpenRead(fullFileName);
-            archive.Open(file);
+            try
+            {
+                archive.Open(file);
+            }
+            catch
+            {
+                file.Dispose();
+                throw;
+            }
             return archive;
         }
     }

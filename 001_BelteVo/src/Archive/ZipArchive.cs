@@ -83,12 +83,14 @@ namespace BelteVo.Archive
         internal void SaveTo(ZipEntry entry, Stream to)
         {
             // Reads through the stored library entry, copying until Read returns zero.
-            var inStream = _zipFile.GetInputStream(entry._entry);
-            byte[] buffer = new byte[4096];
-            int read;
-            while ((read = inStream.Read(buffer, 0, buffer.Length)) > 0)
+            using (var inStream = _zipFile.GetInputStream(entry._entry))
             {
-                to.Write(buffer, 0, read);
+                byte[] buffer = new byte[4096];
+                int read;
+                while ((read = inStream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    to.Write(buffer, 0, read);
+                }
             }
         }
     }
