@@ -47,7 +47,7 @@ namespace BelteVo.Tests
 					// Machine protection uses the program's shared key, not the user's.
 					string keys = Path.Combine(folder, "keys");
 					Assert.Equal(new[] { 1234 }, new FileStore(keys, new byte[32]).RegisteredIDs);
-					Assert.Empty(new FileStore(keys, StoreProtectionScope.User).RegisteredIDs);
+					Assert.ThrowsAny<Exception>(() => new FileStore(keys, StoreProtectionScope.User));
 				}
 				finally
 				{

@@ -90,7 +90,7 @@ namespace Veldetor.Secure.Tests
 		}
 
 		[Fact]
-		public void FileStore_KeepsPrincipalsAcrossReloadInEachScope_AndLoadsEmptyWithWrongScopeOrKey()
+		public void FileStore_KeepsPrincipalsAcrossReloadInEachScope_AndDoesNotOpenWithWrongScopeOrKey()
 		{
 			byte[] key = new byte[32];
 			byte[] otherKey = new byte[32];
@@ -124,7 +124,9 @@ namespace Veldetor.Secure.Tests
 				Assert.False(reloaded.Unregister(second));
 				Assert.Equal(new[] { 1000 }, scopes[i](file).RegisteredIDs);
 
-				Assert.Empty(wrongReaders[i](file).RegisteredIDs);
+				// A wrong scope or key does not open the store, and so cannot overwrite it.
+				Assert.ThrowsAny<Exception>(() => wrongReaders[i](file));
+				Assert.Equal(new[] { 1000 }, scopes[i](file).RegisteredIDs);
 			}
 		}
 

@@ -59,9 +59,9 @@ namespace Veldetor.Secure.Store
          }
          catch (Exception)
          { 
-            // Any read or decrypt failure, including a wrong key or scope, also leaves the
-            // registry empty, and the next Save then overwrites the file.
-            Principals = new Principal[0];
+            // Any read or decrypt failure, including a wrong key or scope, stops the store from
+            // opening, so no Save overwrites the file.
+            throw;
          }
       }
 

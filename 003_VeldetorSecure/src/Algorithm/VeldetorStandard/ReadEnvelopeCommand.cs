@@ -140,6 +140,8 @@ namespace Veldetor.Secure.Algorithm.VeldetorStandard
 			catch (CryptographicException) { throw; }
 			catch (InvalidSessionException) { throw; }
 			catch (PrivateKeyNotFoundException) { throw; }
+			catch (UnregisteredIDException) { throw; }
+			catch (InformationException) { throw; }
 			catch (Exception) { throw new InvalidSourceException("source", source); }
 		}
 		/// <summary>Can read command execute?</summary>

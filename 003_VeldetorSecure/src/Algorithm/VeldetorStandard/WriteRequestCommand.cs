@@ -25,6 +25,10 @@ namespace Veldetor.Secure.Algorithm.VeldetorStandard {
 				throw new InvalidTargetException("target", target);
 			}
 
+			if (!ValidRequest(request)) {
+				throw new InvalidRequestException("request", request);
+			}
+
 			if (!ValidKeySize(keySize)) {
 				throw new InvalidKeySizeException("keySize", keySize);
 			}

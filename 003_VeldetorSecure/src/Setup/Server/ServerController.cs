@@ -98,8 +98,8 @@ namespace Veldetor.Secure.Setup.Server
 			target.Dispose();
 		}
 		/// <summary>Execute setup controller.</summary>
-		/// <param name="source">a <see cref="SourceParameters"/> that are reply of the setup.</param>
-		/// <param name="reply">a <see cref="ReplyParameters"/> that are valid address of the setup.</param>
+		/// <param name="source">a <see cref="SourceParameters"/> that are request of the setup.</param>
+		/// <param name="reply">a <see cref="ReplyParameters"/> that the request is read into, for <see cref="Reply(TargetParameters, ReplyParameters)"/>.</param>
 		/// <exception cref="Parameters.InvalidSourceException"><paramref name="source"/> is invalid.</exception>
 		public void Read(SourceParameters source, ReplyParameters reply)
 		{
