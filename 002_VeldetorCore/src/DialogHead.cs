@@ -249,8 +249,11 @@ namespace Veldetor.Core
         protected override void OnFontChanged(EventArgs e)
         {
             base.OnFontChanged(e);
-            // The caption is always the bold form of the control's current font.
+            // The caption is always the bold form of the control's current font. The previous bold
+            // form is released; before the first one the label shows the control's own font.
+            Font previous = this.lblCaption.Font;
             this.lblCaption.Font = new Font(Font, FontStyle.Bold);
+            if (previous != Font) previous.Dispose();
         }
     }
 }

@@ -30,11 +30,14 @@ namespace Veldetor.Core
         private const uint SHGFI_ICON = 0x000000100;
         private const uint SHGFI_LARGEICON = 0x000000000;
         private const uint SHGFI_SMALLICON = 0x000000001;
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         #endregion
 
         /// <summary>
         /// The size flag is ORed into SHGFI_ICON. SHGFI_LARGEICON is 0, so the large icon is the
-        /// default.
+        /// default. The icon is a copy, so the shell's handle is destroyed here.
         /// </summary>
         private static Icon GetIcon(string fileName, uint size)
         {
@@ -42,7 +45,9 @@ namespace Veldetor.Core
 
             SHGetFileInfo(fileName, 0, ref info, (uint)Marshal.SizeOf(info),
                 SHGFI_ICON | size);
-            return System.Drawing.Icon.FromHandle(info.hIcon);
+            Icon icon = (Icon)System.Drawing.Icon.FromHandle(info.hIcon).Clone();
+            DestroyIcon(info.hIcon);
+            return icon;
         }
         public static Icon SmallIcon(string fileName)
         {

@@ -255,9 +255,9 @@ namespace Veldetor.Core
                         }
                         try
                         {
-                            // The target is checked again under the writer lock, because AddObject
-                            // may have replaced the entry since the read.
-                            if (_cache[keys[i]].Target == null)
+                            // The entry is looked up again under the writer lock, because AddObject
+                            // may have replaced it, or a removal taken it, since the read.
+                            if (_cache.TryGetValue(keys[i], out wr) && wr.Target == null)
                             {
                                 _cache.Remove(keys[i]);
                                 cleaned++;

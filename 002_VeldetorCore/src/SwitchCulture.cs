@@ -40,6 +40,7 @@ namespace Veldetor.Core
         private SwitchCulture (CultureInfo newCulture)
         {
             _savedCulture = Thread.CurrentThread.CurrentCulture;
+            _savedUICulture = Thread.CurrentThread.CurrentUICulture;
             // Sets both the formatting culture and the UI culture to the same value.
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = newCulture;
         }
@@ -47,13 +48,15 @@ namespace Veldetor.Core
 
         #region Member Variables
         CultureInfo _savedCulture;
+        CultureInfo _savedUICulture;
         #endregion
 
         #region IDisposable Implementation
         public void Dispose()
         {
-            // Both cultures are restored to the saved formatting culture.
-            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = _savedCulture;
+            // Each culture is restored to its own saved value.
+            Thread.CurrentThread.CurrentCulture = _savedCulture;
+            Thread.CurrentThread.CurrentUICulture = _savedUICulture;
         }
         #endregion
     }

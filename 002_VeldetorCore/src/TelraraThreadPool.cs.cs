@@ -194,10 +194,12 @@ namespace Veldetor.Core {
           jobsRun++;
         } while (jobsRun < JOBS_PER_WORKER && idleTime <= _maxPause);
       } finally {
-        // Runs even when Stop aborts the thread, so the thread count and list stay in step.
+        // Runs even when Stop aborts the thread, so the thread count and list stay in step. A job
+        // queued while the last worker was leaving gets a new worker.
         Interlocked.Decrement(ref _runningThreadCount);
         lock (this) {
           _threads.Remove(Thread.CurrentThread);
+          if (_runningThreadCount == 0 && _jobQueue.Count > 0) StartNewThread();
         }
       }
     }

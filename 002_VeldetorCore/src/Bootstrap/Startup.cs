@@ -63,15 +63,14 @@ namespace Veldetor.Core.Bootstrap
             try
             {
                 _bootstrap = bootstrap;
-                // The result of StartConfig is overwritten by the logging result on the next line,
-                // so a config failure does not stop startup.
+                // A config failure stops startup before logging starts.
                 Result success = Result.Success;
 
                 // Configure the application
                 success = StartConfig(commandLineArgs);
 
                 // Start Trace
-                success = (Logger.Startup()) ? Result.Success : Result.Failure;
+                success = (success == Result.Success && Logger.Startup()) ? Result.Success : Result.Failure;
 
                 // Fatal sart up error?
                 if (success == Result.Failure)

@@ -281,6 +281,7 @@ namespace Veldetor.Core.Diagnostics
 
             if (_logger != null)
             {
+                Trace.Listeners.Remove(_logger);
                 _logger.Dispose();
                 _logger = null;
             }

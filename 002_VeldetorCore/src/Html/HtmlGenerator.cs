@@ -101,13 +101,13 @@ namespace Veldetor.Core.Html {
         }
 
         public HtmlGenerator WriteRaw(Stream s) {
-            byte[] buffer = new byte[8192];
+            char[] buffer = new char[8192];
             int n;
-            // Each chunk is decoded with the writer's own encoding, so the stream's bytes are
-            // taken to be in that encoding.
-            while ((n = s.Read(buffer, 0, buffer.Length)) > 0) {
-                char[] chars = _output.Encoding.GetChars(buffer, 0, n);
-                _output.Write(chars);
+            // The stream's bytes are read as UTF-8 text (the stylesheet's), whatever the writer's
+            // own encoding; the reader keeps a character that spans two chunks whole.
+            StreamReader reader = new StreamReader(s, System.Text.Encoding.UTF8);
+            while ((n = reader.Read(buffer, 0, buffer.Length)) > 0) {
+                _output.Write(buffer, 0, n);
             }
             return this;
         }

@@ -61,26 +61,28 @@ namespace Veldetor.Core.Mail
 
             IEnumerable<MailAddress> to = (toAddresses ?? new string[] { }).Select(s => new MailAddress(s));
 
-            MailMessage message = new MailMessage();
-
-            message.From = from;
-            foreach (MailAddress toAddress in to)
-                message.To.Add(toAddress);
-            message.Subject = subject;
-            message.Body = contents;
-
-            foreach (string fileName in attachments ?? new string[] { })
+            // Disposing the message closes its attachments' files.
+            using (MailMessage message = new MailMessage())
             {
-                Attachment attachemntFile = new Attachment(fileName);
-                attachemntFile.EncodeName();
-                message.Attachments.Add(attachemntFile);
-            }
+                message.From = from;
+                foreach (MailAddress toAddress in to)
+                    message.To.Add(toAddress);
+                message.Subject = subject;
+                message.Body = contents;
 
-            using (var smtpClient = new SmtpClient((new Registry(Registry.Root.Machine))["SmtpMail", "Server", "smtp.mailhost.example"]))
-            {
-                smtpClient.Send(message);
+                foreach (string fileName in attachments ?? new string[] { })
+                {
+                    Attachment attachemntFile = new Attachment(fileName);
+                    attachemntFile.EncodeName();
+                    message.Attachments.Add(attachemntFile);
+                }
+
+                using (var smtpClient = new SmtpClient((new Registry(Registry.Root.Machine))["SmtpMail", "Server", "smtp.mailhost.example"]))
+                {
+                    smtpClient.Send(message);
+                }
             }
-            return false;
+            return true;
         }
     }
 }

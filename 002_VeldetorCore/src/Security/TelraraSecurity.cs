@@ -15,11 +15,6 @@ namespace Veldetor.Core.Security {
 		private IAuthorizationProvider _provider;
 		private ISecurityPersist _persist;
 
-		/// <summary>
-		/// Set by UpgradeToAdmin; the providers only report administrators from their login.
-		/// </summary>
-		private bool _upgradedToAdmin;
-
 		public TelraraSecurity() {
 			SetData(new UserCollection(), new RoleCollection());
 		}
@@ -43,7 +38,7 @@ namespace Veldetor.Core.Security {
 		}
 
 		public bool IsAdministrator {
-			get { return _upgradedToAdmin || (_provider != null && _provider.IsAdministrator); }
+			get { return _provider != null && _provider.IsAdministrator; }
 		}
 
 		#endregion
@@ -64,7 +59,6 @@ namespace Veldetor.Core.Security {
 				_provider = new WindowsAuthorization();
 			else
 				_provider = new FormsAuthorization();
-			_upgradedToAdmin = false;
 
 			_provider.ParseCommandline(this, args);
 			_provider.Initialize(this);
@@ -118,7 +112,7 @@ namespace Veldetor.Core.Security {
 		/// </summary>
 		public bool UpgradeToAdmin(object owner) {
 			if (!IsAdministrator)
-				_upgradedToAdmin = _provider.UpgradeToAdmin(this, owner);
+				_provider.UpgradeToAdmin(this, owner);
 			return IsAdministrator;
 		}
 

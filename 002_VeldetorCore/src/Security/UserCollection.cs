@@ -28,10 +28,12 @@ namespace Veldetor.Core.Security {
 		/// <param name="entries">Een verzameling van DirectoryEntries</param>
 		public UserCollection(DirectoryEntries entries) {
 			foreach (DirectoryEntry entry in entries) {
-				if (entry.SchemaClassName == "User") {
-					User u = new User(entry);
-					if (!Contains(u))
-						Add(u);
+				using (entry) {
+					if (entry.SchemaClassName == "User") {
+						User u = new User(entry);
+						if (!Contains(u))
+							Add(u);
+					}
 				}
 			}
 		}
@@ -165,9 +167,8 @@ namespace Veldetor.Core.Security {
 				SortIfNeeded();
 				return (User) InnerList[index];
 			}
-			// The setter does not reset the sorted flag, so a replaced user with a different name
-			// can break later binary searches.
-			set { InnerList[index] = value; }
+			// The replaced user may have another name, so the list is sorted again at the next lookup.
+			set { InnerList[index] = value; IsSorted = false; }
 		}
 
 		[Obsolete]

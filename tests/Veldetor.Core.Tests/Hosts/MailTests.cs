@@ -69,6 +69,7 @@ namespace Veldetor.Core.Tests.Hosts
                     domain.SetData("config", config);
                     domain.SetData("attachment", Path.Combine(_dir, ATTACHMENT));
                     domain.DoCallBack(SendMail);
+                    Assert.True((bool)domain.GetData("sent"));
                 }
                 finally
                 {
@@ -94,8 +95,8 @@ namespace Veldetor.Core.Tests.Hosts
             Config.UseConfigFile((string)domain.GetData("config"));
             TelraraApp.GetRegistry(Registry.Root.Machine)["SmtpMail", "Server"] = "127.0.0.1";
 
-            SmtpMail.Send("from@example.org", new[] { "to@example.org" }, "Report", "See the attachment.",
-                new[] { (string)domain.GetData("attachment") });
+            domain.SetData("sent", SmtpMail.Send("from@example.org", new[] { "to@example.org" }, "Report", "See the attachment.",
+                new[] { (string)domain.GetData("attachment") }));
         }
 
         static void WaitForServer(int port)

@@ -40,6 +40,10 @@ namespace Veldetor.Core.Tests.Security
             Assert.True(Secure.InitSecurity(new string[0]));
             Assert.Equal("bert", Secure.CurrentUser.Name);
             Assert.False(Secure.IsAdministrator);
+
+            Answer<AdminLoginForm>(f => { Type(f, "txtPassword", ADMIN_PASSWORD); Click(f, "btnOK"); });
+            Assert.True(Secure.UpgradeToAdmin(null));
+            Assert.True(Secure.IsAdministrator);
         }
 
         [Fact]

@@ -67,7 +67,11 @@ namespace Veldetor.Core.Tests.Security
             users.Synchronize(new[] { NewUser("anna"), bert });
             Assert.Equal(new[] { anna, bert }, users.ToArray());
 
-            users.RemoveRange(new[] { NewUser("anna") });
+            // a user put in another's place through the index is found by name
+            users[0] = carl;
+            Assert.True(users.Contains("bert"));
+
+            users.RemoveRange(new[] { NewUser("carl") });
             users.Remove(bert);
             Assert.Equal(0, users.Count);
         }

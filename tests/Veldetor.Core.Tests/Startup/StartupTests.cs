@@ -153,6 +153,23 @@ namespace Veldetor.Core.Tests.Startup
         }
 
         [Fact]
+        public void Start_StopsWhenTheCommandLineCannotBeRead()
+        {
+            WriteConfig("Database", Path.Combine(_dir, "run.log"), "false", "Forms");
+            // a start that goes on would stop at a message box: close it
+            Timer closer = new Timer { Interval = 50 };
+            closer.Tick += delegate { MessageBox()?.Close(); };
+            closer.Start();
+
+            Run(new Bootstrap(), "/config:" + _configFile, null);
+            closer.Dispose();
+
+            Assert.Empty(Calls);
+            Assert.Equal(1, _closing);
+            Assert.False(File.Exists(Path.Combine(_dir, "run.log")));
+        }
+
+        [Fact]
         public void Console_ShownWhenConfigured_FilledFromTheLog_PopsUpOnError()
         {
             WriteConfig("Database", Path.Combine(_dir, "run.log"), "true", "Forms");

@@ -24,7 +24,10 @@ namespace Veldetor.Core.Tests.Utilities
         public void SwitchCulture_SwitchesAndRestoresThreadCulture()
         {
             CultureInfo before = Thread.CurrentThread.CurrentCulture;
+            CultureInfo beforeUI = Thread.CurrentThread.CurrentUICulture;
             CultureInfo telrara = TelraraApp.TelraraCulture;
+            // a UI culture other than the formatting culture comes back as it was
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
             using (SwitchCulture.To("nl-BE"))
             {
                 Assert.Equal("nl-BE", Thread.CurrentThread.CurrentCulture.Name);
@@ -32,6 +35,8 @@ namespace Veldetor.Core.Tests.Utilities
                 Assert.Equal("1,5", 1.5.ToString());
             }
             Assert.Equal(before, Thread.CurrentThread.CurrentCulture);
+            Assert.Equal("fr-FR", Thread.CurrentThread.CurrentUICulture.Name);
+            Thread.CurrentThread.CurrentUICulture = beforeUI;
 
             using (SwitchCulture.To(new CultureInfo("de-DE")))
             using (SwitchCulture.ToTelraraCulture())

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Text;
 using Veldetor.Core.Html;
 using Xunit;
 
@@ -35,6 +36,8 @@ namespace Veldetor.Core.Tests.Utilities
                     html.Link("http://localhost/doc?a=1&b=2", "Docs");
                     Assert.Equal("images/chart.png", html.Picture(bmp, PictureAlign.Left, "chart", "A chart", "http://localhost/big"));
                     html.Picture(bmp, PictureAlign.Default, "plain");
+                    // a character whose bytes span two of the 8192-byte chunks
+                    html.WriteRaw(new MemoryStream(Encoding.UTF8.GetBytes(new string('a', 8191) + "\u00e9!")));
                     html.Close();
                 }
 
@@ -53,6 +56,7 @@ namespace Veldetor.Core.Tests.Utilities
                 Assert.Contains("<a href=\"http://localhost/doc?a=1&amp;b=2\">Docs</a>", page);
                 Assert.Contains("<a href=\"http://localhost/big\"><img src=\"images/chart.png\" alt=\"A chart\" align=\"Left\" border=\"0\" /></a>", page);
                 Assert.Contains("<img src=\"images/plain.png\" />", page);
+                Assert.Contains("a\u00e9!", page);
                 Assert.EndsWith("</body></html>" + Environment.NewLine, page);
                 Assert.True(File.Exists(Path.Combine(imageFolder, "chart.png")));
             }

@@ -59,6 +59,7 @@ namespace Veldetor.Core.Security.FormsSecurity
                     if ( CurrentUser == null )
                         CurrentUser = new User("Veldetor", "Veldetor", "Veldetor");
 
+                    IsAdministrator = true;
                     return true;
                 }
 

@@ -51,6 +51,7 @@ namespace Veldetor.Core.Security.WindowsSecurity
                 {
                     if ( CurrentUser == null )
                         CurrentUser = new User("Veldetor", "Veldetor", "Veldetor");
+                    _isAdmin = true;
                     return true;
                 }
 
