@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using Veldetor.Core;
-using Veldetor.Core.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace BelteVo.Archive
 {

@@ -1,6 +1,6 @@
 using System.IO;
 using Veldetor.Core;
-using Veldetor.Core.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace BelteVo.Archive
 {
