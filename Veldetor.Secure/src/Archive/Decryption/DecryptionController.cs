@@ -48,7 +48,7 @@ namespace Veldetor.Secure.Archive.Decryption
 
 			try
 			{
-				algo = AlgorithmFactory.Instance.Produce(id) as IDecryptionAlgorithm;
+				algo = AlgorithmFactory.Instance.Produce(id);
 			}
 			catch (InvalidAlgorithmIDException) { throw; }
 

@@ -115,7 +115,7 @@ namespace Veldetor.Secure.Setup.Client
 
 			try
 			{
-				algo = AlgorithmFactory.Instance.Produce(id) as IClientAlgorithm;
+				algo = AlgorithmFactory.Instance.Produce(id);
 			}
 			catch (InvalidAlgorithmIDException) { throw; }
 			

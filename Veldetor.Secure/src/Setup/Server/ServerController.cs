@@ -70,7 +70,7 @@ namespace Veldetor.Secure.Setup.Server
 
 			try
 			{
-				algo = AlgorithmFactory.Instance.Produce(id) as IServerAlgorithm;
+				algo = AlgorithmFactory.Instance.Produce(id);
 			}
 			catch (InvalidAlgorithmIDException) { throw; }
 
@@ -126,7 +126,7 @@ namespace Veldetor.Secure.Setup.Server
 
 			try
 			{
-				algo = AlgorithmFactory.Instance.Produce(id) as IServerAlgorithm;
+				algo = AlgorithmFactory.Instance.Produce(id);
 			}
 			catch (InvalidAlgorithmIDException) { throw; }
 
