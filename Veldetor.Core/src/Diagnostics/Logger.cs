@@ -32,7 +32,7 @@ namespace Veldetor.Core.Diagnostics
             // Counts the name attempts. Zero leaves %TRY% empty, later attempts put 1, 2 and so on
             // in its place.
             int Try = 0;
-            bool tryAgain = true;
+            bool done = true;
             bool canTryAgain;
             do
             {
@@ -124,9 +124,9 @@ namespace Veldetor.Core.Diagnostics
                         OpenLogFile();
                     }
 
-                    // Stops the do/while loop. Only the catch path sets tryAgain to false and goes
+                    // Stops the do/while loop. Only the catch path sets done to false and goes
                     // round again.
-                    tryAgain = true;
+                    done = true;
                 }
                 catch (Exception ex)
                 {
@@ -139,14 +139,14 @@ namespace Veldetor.Core.Diagnostics
                     if (canTryAgain && Try < 32)
                     {
                         // At most 33 attempts, Try 0 through 32, before the exception is rethrown.
-                        tryAgain = false;
+                        done = false;
                         ++Try;
                     }
                     else
                         throw;
                 }
             }
-            while (tryAgain == false);
+            while (done == false);
         }
 
 
