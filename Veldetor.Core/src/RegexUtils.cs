@@ -153,13 +153,13 @@ namespace Veldetor.Core
             var wcs = wildcard.Where(s => !String.IsNullOrWhiteSpace(s));
 
             // first wildcards that must match
-            var must_be_matched = wcs.Where(s => s.StartsWith("-") || s.StartsWith("!")).ToArray();
-            var any_must_be_matched = wcs.Except(must_be_matched).Select(s => FromWildcard(s, true)).ToArray();
+            var exclusions = wcs.Where(s => s.StartsWith("-") || s.StartsWith("!")).ToArray();
+            var any_must_be_matched = wcs.Except(exclusions).Select(s => FromWildcard(s, true)).ToArray();
             if (!any_must_be_matched.Any(r => r.IsMatch(value)))
                 return false;
 
             // then wildcards that must NOT be matched
-            var must_not_be_matched = must_be_matched.Select(s => FromWildcard(s.Substring(1), true)).ToArray();
+            var must_not_be_matched = exclusions.Select(s => FromWildcard(s.Substring(1), true)).ToArray();
             if (must_not_be_matched.Any(r => r.IsMatch(value)))
                 return false;
 
@@ -170,11 +170,11 @@ namespace Veldetor.Core
         public static IEnumerable<T> Matches<T>(IEnumerable<T> values, Func<T, string> toString, params string[] wildcard)
         {
             var wcs = wildcard.Where(s => !String.IsNullOrWhiteSpace(s));
-            var must_be_matched = wcs.Where(s => s.StartsWith("-") || s.StartsWith("!")).ToArray();
-            var any_must_be_matched = wcs.Except(must_be_matched).Select(s => FromWildcard(s, true)).ToArray();
+            var exclusions = wcs.Where(s => s.StartsWith("-") || s.StartsWith("!")).ToArray();
+            var any_must_be_matched = wcs.Except(exclusions).Select(s => FromWildcard(s, true)).ToArray();
 
             // then wildcards that must NOT be matched
-            var must_not_be_matched = must_be_matched.Select(s => FromWildcard(s.Substring(1), true)).ToArray();
+            var must_not_be_matched = exclusions.Select(s => FromWildcard(s.Substring(1), true)).ToArray();
 
             foreach (var v in values)
             {
