@@ -471,11 +471,11 @@ namespace Veldetor.Core.Security
                 {
                     dynamic factory = Factory;
 
-                    string asm = factory.GetType().FullName;
+                    string type = factory.GetType().FullName;
 
-                    string type = ((string)factory.GetType().Assembly.FullName).Split(',').FirstOrDefault();
+                    string asm = ((string)factory.GetType().Assembly.FullName).Split(',').FirstOrDefault();
 
-                    return asm + "," + type;
+                    return type + "," + asm;
                 }
             }
 
@@ -555,11 +555,11 @@ namespace Veldetor.Core.Security
             public string StateFullName {
                 get {
 
-                    string asm = State.GetType().FullName;
+                    string type = State.GetType().FullName;
 
-                    string type = ((string)State.GetType().Assembly.FullName).Split(',').FirstOrDefault();
+                    string asm = ((string)State.GetType().Assembly.FullName).Split(',').FirstOrDefault();
 
-                    return asm + "," + type;
+                    return type + "," + asm;
                 }
             }
 
