@@ -42,7 +42,7 @@ namespace Veldetor.Core.Html {
             _output.WriteLine();
             // Each open tag adds two spaces, e.g. three open tags give six.
             if (OpenTagCount() > 0)
-                _output.Write(new string(' ', ((int) OpenTagCount()*2)));
+                _output.Write(new string(' ', OpenTagCount()*2));
         }
 
 

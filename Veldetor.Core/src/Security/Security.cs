@@ -199,7 +199,7 @@ namespace Veldetor.Core.Security {
 			base.OnRemoveComplete (index, value);
 			TelraraEventArgs e = new TelraraEventArgs(value);
 			OnRoleRemoved(e);
-			OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, (int) index));
+			OnListChanged(new ListChangedEventArgs(ListChangedType.ItemDeleted, index));
 		}
 		
 		#endregion
