@@ -211,7 +211,7 @@ namespace Veldetor.Core.Mail
 
                 uint errorNum = MAPISendMail(IntPtr.Zero, IntPtr.Zero, msg, 0, 0);
 
-                if (errorNum != 0)
+                if (errorNum != MAPI_SUCCESS_SUCCESS)
                 {
                     throw new ApplicationException("Error sending mail: " + errorNum);
                 }
